@@ -133,6 +133,8 @@ namespace Characters
 
         public void Caught()
         {
+            if (_playerDetectedCoroutine != null)
+                StopCoroutine(_playerDetectedCoroutine);
             _agent.enabled = false;
             Rigidbody rb = GetComponent<Rigidbody>();
             rb.isKinematic = true;

@@ -83,6 +83,7 @@ namespace Characters
 
         public void SetMaterialScale(float value)
         {
+            _magicBubbleMaterial = transform.parent.GetComponentInChildren<Renderer>().material;
             _magicBubbleMaterial.SetFloat("_Scale", value);
         }
 
