@@ -28,14 +28,12 @@ public static class Program
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             switch (words.FirstOrDefault())
             {
-                case null: break;
                 case "load": Load(words[1]); break;
                 case "point": InputSystem.Move(Pointer, new Vector2(float.Parse(words[1]), float.Parse(words[2]))); break;
                 case "press": InputSystem.Press(LeftButton); break;
                 case "release": InputSystem.Release(LeftButton); break;
                 case "wait": Wait(float.Parse(words[1])); break;
                 case "show": Show(); break;
-                default: Console.WriteLine($"unknown command: {line}"); break;
             }
         }
     }

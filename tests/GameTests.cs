@@ -173,6 +173,12 @@ public class GameTests
         Assert.Same(bubble.Materials[1], visual.material);
         Assert.Equal(1, Printed("sfx Shoot"));
         Assert.True(bubble.transform.position.z < -1 && Math.Abs(bubble.transform.position.x) < 0.001f);
+
+        // A new hold stops the last scale-down.
+        Program.Wait(0.5f);
+        Flick(0, 50, 0.5f);
+        Program.Wait(0.6f);
+        Assert.Same(bubble.Materials[1], visual.material);
     }
 
     [Fact]
@@ -197,19 +203,27 @@ public class GameTests
     [Fact]
     public void ChargeEndsOnAnotherEnemyOrAWall()
     {
-        EnemyBase ChargeThrough(string obstacle)
+        MagicBubble bubble = null;
+        Transform ChargeThrough(string obstacle)
         {
-            MagicBubble bubble = LoadLevel();
+            bubble = LoadLevel();
             Transform enemy = Named("Enemy").transform;
-            Named(obstacle).transform.position = enemy.position + new Vector3(0, 0, -2);
             bubble.transform.position = enemy.position + new Vector3(0, 0, -4);
-            Program.Wait(3.4f);
-            return enemy.GetComponent<EnemyBase>();
+            Program.Wait(1.6f);
+            // Aimed: the obstacle, then the bubble, stand in the charge.
+            Named(obstacle).transform.position = enemy.position + new Vector3(0, 0, -6);
+            bubble.transform.position = enemy.position + new Vector3(0, 0, -9);
+            Program.Wait(1.8f);
+            return enemy;
         }
 
-        Assert.True(ChargeThrough("Enemy2").GetComponent<NavMeshAgent>().enabled);
-        EnemyBase frozen = ChargeThrough("Wall");
-        Assert.Equal(RigidbodyConstraints.FreezeAll, frozen.GetComponent<Rigidbody>().constraints);
+        // Off an enemy it roams and spots the bubble anew.
+        Transform roaming = ChargeThrough("Enemy2");
+        Program.Wait(1);
+        bubble.transform.position = roaming.position + new Vector3(0, 0, -3);
+        Program.Wait(0.1f);
+        Assert.Equal(3, Printed("sfx EnemyAlert"));
+        Assert.Equal(RigidbodyConstraints.FreezeAll, ChargeThrough("Wall").GetComponent<Rigidbody>().constraints);
     }
 
     [Fact]

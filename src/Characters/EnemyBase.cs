@@ -86,6 +86,11 @@ namespace Characters
             else if (other.transform.TryGetComponent(out EnemyBase _))
             {
                 _agent.enabled = true;
+                if (!_isStopped)
+                {
+                    _canRoam = true;
+                    _currentPlayerPosition = Vector3.zero;
+                }
                 RandomRoam();
             }
             else if (other.transform.CompareTag("Wall"))

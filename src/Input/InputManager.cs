@@ -90,6 +90,8 @@ namespace Input
             _bubbleMeshRenderer.material = _magicBubble.Materials[0];
             
             _canShoot = false;
+            if (_scaleCoroutine != null)
+                StopCoroutine(_scaleCoroutine);
             
             _initialPointerPos = _pointerPositionAction.ReadValue<Vector2>();
 

@@ -11,11 +11,10 @@ public enum RigidbodyConstraints { None, FreezeAll }
 public class Rigidbody : Component
 {
     public Vector3 linearVelocity;
-    public float mass = 1;
     public bool isKinematic, useGravity = true;
     public RigidbodyConstraints constraints;
 
-    public void AddForce(Vector3 force, ForceMode mode) => linearVelocity += force * (1 / mass);
+    public void AddForce(Vector3 force, ForceMode mode) => linearVelocity += force;
 }
 
 public class Collider : Component

@@ -201,7 +201,6 @@ public static class Engine
         _coroutines.RemoveAll(c => c._owner.gameObject == gameObject);
     }
 
-    // Colliders meet as spheres.
     private static void Physics()
     {
         foreach (Rigidbody body in Components<Rigidbody>().Where(b => !b.isKinematic && b.constraints != RigidbodyConstraints.FreezeAll))

@@ -1,5 +1,4 @@
-// Plain stand-in for Unity's Input System (not Unity's code): the project-wide actions, read from
-// InputSystem_Actions.inputactions, and the device side that the host drives by binding path.
+// Plain stand-in for Unity's Input System (not Unity's code): actions from the .inputactions file, driven by path.
 using System;
 using System.Collections.Generic;
 using System.IO;

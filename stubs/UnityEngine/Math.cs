@@ -37,8 +37,7 @@ public struct Quaternion
     public Vector3 eulerAngles => _angles;
     public static Quaternion Euler(float x, float y, float z) => new() { _angles = new Vector3(x, y, z) };
 
-    public static Quaternion LookRotation(Vector3 forward) => forward.magnitude < 1e-5f ? identity
-        : Euler(-MathF.Asin(forward.y / forward.magnitude) * 180 / MathF.PI, MathF.Atan2(forward.x, forward.z) * 180 / MathF.PI, 0);
+    public static Quaternion LookRotation(Vector3 forward) => Euler(0, MathF.Atan2(forward.x, forward.z) * 180 / MathF.PI, 0);
 
     public static Vector3 operator *(Quaternion rotation, Vector3 v)
     {

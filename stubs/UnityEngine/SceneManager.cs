@@ -15,7 +15,7 @@ public static class SceneManager
     private static readonly Dictionary<string, Action> _builders = new();
     private static string _activeScene, _pendingScene;
 
-    // The host's code that builds a scene as the editor's saved scene holds it.
+    // The host's code that builds a saved scene.
     public static void Register(string name, Action builder) => _builders[name] = builder;
 
     public static Scene GetActiveScene() => new() { name = _activeScene };
