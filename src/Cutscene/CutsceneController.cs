@@ -29,14 +29,14 @@ namespace Cutscene
             _clickAction = InputSystem.actions.FindAction("Click", true);
             MenuUI.SetActive(false);
             
-            _clickAction.performed += ClickActionOnStarted;
+            _clickAction.performed += ClickActionOnPerformed;
             
             _clickAction.Disable();
         }
 
         private void OnDestroy()
         {
-            _clickAction.performed -= ClickActionOnStarted;
+            _clickAction.performed -= ClickActionOnPerformed;
         }
 
         private void Start()
@@ -44,7 +44,7 @@ namespace Cutscene
             StartCoroutine(IntroCoroutine());
         }
 
-        private void ClickActionOnStarted(InputAction.CallbackContext obj)
+        private void ClickActionOnPerformed(InputAction.CallbackContext obj)
         {
             if (_clicked)
                 return;
