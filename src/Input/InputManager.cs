@@ -126,14 +126,12 @@ namespace Input
                 Vector2 currentMousePos = _pointerPositionAction.ReadValue<Vector2>();
 
                 Vector2 dragDirectionVector2 = (_initialPointerPos - currentMousePos).normalized;
-                Vector3 globalPosition = _magicBubble.transform.position;
                 
                 Vector3 dragDirection = new Vector3(dragDirectionVector2.x, 0, dragDirectionVector2.y);
                 
-                Vector3 currentMousePosition3D = dragDirection + globalPosition - globalPosition;
                 Quaternion cameraRotation = Quaternion.Euler(0, Camera.main.transform.rotation.eulerAngles.y, 0);
                 
-                Vector3 rotatedMousePosition = currentMousePosition3D.normalized;
+                Vector3 rotatedMousePosition = dragDirection.normalized;
                 rotatedMousePosition = cameraRotation * rotatedMousePosition;
                 
                 Vector3 rotatedMousePosition3D = rotatedMousePosition * (_holdDuration * _predictionLengthMultiplier + _basePredictionLength);
@@ -166,8 +164,6 @@ namespace Input
 
             _scaleCoroutine = StartCoroutine(ScaleDownCoroutine());
             
-            Vector3 oldPosition = _magicBubble.transform.position;
-            _magicBubble.transform.position = oldPosition;
             ApplyFlick();
             _shootingCooldownCoroutine = StartCoroutine(ShootingCooldownCoroutine());
         }
@@ -211,9 +207,8 @@ namespace Input
             Quaternion cameraRotation = Quaternion.Euler(0, Camera.main.transform.rotation.eulerAngles.y, 0);
             
             Vector2 dragDirectionVector2 = (_initialPointerPos - _endPointerPos).normalized;
-            Vector3 globalPosition = _magicBubble.transform.position;
             Vector3 dragDirection = new(dragDirectionVector2.x, 0, dragDirectionVector2.y);
-            Vector3 direction = (dragDirection + globalPosition - globalPosition).normalized;
+            Vector3 direction = dragDirection.normalized;
             
             direction = cameraRotation * direction; 
             Debug.DrawLine(_magicBubble.transform.position, direction, Color.blue, 5);
