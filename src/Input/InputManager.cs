@@ -131,11 +131,11 @@ namespace Input
                 
                 Quaternion cameraRotation = Quaternion.Euler(0, Camera.main.transform.rotation.eulerAngles.y, 0);
                 
-                Vector3 rotatedMousePosition = dragDirection.normalized;
-                rotatedMousePosition = cameraRotation * rotatedMousePosition;
+                Vector3 rotatedDragDirection = dragDirection.normalized;
+                rotatedDragDirection = cameraRotation * rotatedDragDirection;
                 
-                Vector3 rotatedMousePosition3D = rotatedMousePosition * (_holdDuration * _predictionLengthMultiplier + _basePredictionLength);
-                _magicBubbleVisualTransform.rotation = Quaternion.LookRotation(-rotatedMousePosition3D);
+                Vector3 prediction = rotatedDragDirection * (_holdDuration * _predictionLengthMultiplier + _basePredictionLength);
+                _magicBubbleVisualTransform.rotation = Quaternion.LookRotation(-prediction);
                 
                 float scaleUpValue = _holdDuration * _scaleUpMultiplier + _originalVisualScale.x;
                 _magicBubble.Scale(new Vector3(scaleUpValue, scaleUpValue, scaleUpValue));
